@@ -126,11 +126,12 @@ namespace HalconDotNet
         {
             var radius = (int)Math.Ceiling(3 * sigma);
             var weights = Enumerable.Range(-radius, 2 * radius + 1).Select(k => Math.Exp(-k * k / (2 * sigma * sigma))).ToArray();
+            var sum = weights.Sum();
             for (var pass = 0; pass < 2; pass++)
             {
                 var rows = gray;
                 gray = HObject.Image(new Size(rows.GetLength(0), rows.GetLength(1)), (row, column) =>
-                    weights.Select((weight, k) => weight * rows[column, Math.Min(Math.Max(row + k - radius, 0), rows.GetLength(1) - 1)]).Sum() / weights.Sum()).Gray;
+                    weights.Select((weight, k) => weight * rows[column, Math.Min(Math.Max(row + k - radius, 0), rows.GetLength(1) - 1)]).Sum() / sum).Gray;
             }
             return gray;
         }
