@@ -15,11 +15,11 @@ namespace Cytatec.ZLocator.Tests
     public class ZLocSharpnessTests
     {
         [Theory]
-        // searched: slices 4 / 2 - 0.5 / 0.5 - 2 = -1 (outside) to 2
-        [InlineData("^Slice handed back: CenterZ -0.25; volume of interest: slice 1\n")]
+        // searched: slices 4 / 2 - 0.5 / 0.5 - 2 = -1 (outside) to 3
+        [InlineData("^Slice handed back: CenterZ 0.25; volume of interest: slice 2\n")]
         [InlineData("\nSlice Extraction: YGamma = 0, XBeta = 0\nFind Anchor Slice: SearchWindow = .*, ToleranceNumSlicesFindAnchor = 2\n(.*\n)*Inspection Slices: Offset = 1\n")]
         // magenta: CenterZ = (z - 1.5) * 0.5 within 0.5 +- 2 * 0.5
-        [InlineData("slice 0: Red .*\n.*1: Magenta .*, Green Anchor Slice\n.*2: Magenta .*}\n.*3: Magenta .*}\n(.*\n)*Summary overlay: Red {X=10,Y=10,Width=10,Height=10}\n$")]
+        [InlineData("slice 0: Red .*\n.*1: Magenta .*}\n.*2: Magenta .*, Green Anchor Slice\n.*3: Magenta .*}\n(.*\n)*Summary overlay: Red {X=10,Y=10,Width=10,Height=10}\n$")]
         public void ShowsWhatTheRunFound(string expected)
         {
             Assert.Matches(expected, Run("2"));
@@ -28,7 +28,8 @@ namespace Cytatec.ZLocator.Tests
         [Fact]
         public void RefusesAnEmptySearchRangeACancelledRunAndNoVolume()
         {
-            Assert.StartsWith("Couldn't find anchor slice - ", Run("0"));
+            Run("0");
+            Assert.StartsWith("Couldn't find anchor slice - ", Run("-1"));
             var algorithm = new ZLocSharpness { ExchangeData = new SlicerData() };
             Assert.Throws<ArgumentException>(() => algorithm.Execute());
             algorithm.TuningParameters.ToleranceNumSlicesFindAnchor.Value = 1;
@@ -47,7 +48,7 @@ namespace Cytatec.ZLocator.Tests
         {
             var output = new StringWriter();
             Console.SetOut(output);
-            Assert.Equal(tolerance == "0" ? 1 : 0, Program.Main(new[] { "../../../slices", "0.5", "0.5", tolerance, "1", "10", "10", "10", "10" }));
+            Assert.Equal(tolerance == "-1" ? 1 : 0, Program.Main(new[] { "../../../slices", "0.5", "0.5", tolerance, "1", "10", "10", "10", "10" }));
             return output.ToString();
         }
     }

@@ -95,7 +95,7 @@ namespace Cytatec.ZLocator
                 HOperatorSet.GenRectangle1(out searchWindow,
                     TuningParameters.SearchWindow.Value.Top, TuningParameters.SearchWindow.Value.Left,
                     TuningParameters.SearchWindow.Value.Bottom, TuningParameters.SearchWindow.Value.Right);
-                for (int i = forward; i < backward; ++i)
+                for (int i = forward; i <= backward; ++i)
                 {
                     ExchangeData.CancellationToken.ThrowIfCancellationRequested();
 
