@@ -35,7 +35,7 @@ namespace Cytatec.ZLocator
         public IRenderingItem[] GetFindAnchorOverlay(Frame f)
         {
             var overlay = new List<IRenderingItem>();
-            var searchRect = new Rectangle(TuningParameters.SearchWindow.Value.X, TuningParameters.SearchWindow.Value.Y, TuningParameters.SearchWindow.Value.Width, TuningParameters.SearchWindow.Value.Height);
+            var searchRect = TuningParameters.SearchWindow.Value;
 
             var eps = TuningParameters.ToleranceNumSlicesFindAnchor.Value * ExchangeData.Volume.VoxelSize.Z;
             if ((ExchangeData.Reference.Distance - eps) <= f.Infos.CenterZ && f.Infos.CenterZ <= (ExchangeData.Reference.Distance + eps))
@@ -47,7 +47,7 @@ namespace Cytatec.ZLocator
             if ((int)voxPos == offset)
             {
                 Font font = new Font(Control.DefaultFont.FontFamily, 36);
-                overlay.Add(new TextMarker(string.Format("{0}", "Anchor Slice"), new PointF(15, 30), font, Color.Green));
+                overlay.Add(new TextMarker("Anchor Slice", new PointF(15, 30), font, Color.Green));
             }
             return overlay.ToArray();
         }
@@ -171,7 +171,7 @@ namespace Cytatec.ZLocator
 
         public IRenderingItem[] GetSummaryTuningOverlays()
         {
-            Rectangle m_searchRetc = new Rectangle(TuningParameters.SearchWindow.Value.X, TuningParameters.SearchWindow.Value.Y, TuningParameters.SearchWindow.Value.Width, TuningParameters.SearchWindow.Value.Height);
+            Rectangle m_searchRetc = TuningParameters.SearchWindow.Value;
             return new IRenderingItem[]
             {
                     new RectangleMarker(m_searchRetc,Color.Red),
