@@ -20,7 +20,7 @@ namespace Cytatec.ZLocator
     public class ZLocSharpness : AlgorithmBase<ISlicerData, ZLocSharpnessTuningParameters>, ISlicerAlgorithm
     {
         private int anchorSliceIndex;
-        private int offset = -1;
+        private int inspectionSliceIndex = -1;
 
         protected override IList<TuningStep> GetTuningSteps()
         {
@@ -44,7 +44,7 @@ namespace Cytatec.ZLocator
                 overlay.Add(new RectangleMarker(searchRect, Color.Red));
 
             var voxPos = ExchangeData.Volume.ZSize + f.Infos.CenterZ / ExchangeData.Volume.VoxelSize.Z - (ExchangeData.Volume.ZSize - 1) / 2 - 1;
-            if ((int)voxPos == offset)
+            if ((int)voxPos == inspectionSliceIndex)
             {
                 Font font = new Font(Control.DefaultFont.FontFamily, 36);
                 overlay.Add(new TextMarker("Anchor Slice", new PointF(15, 30), font, Color.Green));
@@ -67,12 +67,12 @@ namespace Cytatec.ZLocator
 
             // Find the anchor slice
             anchorSliceIndex = FindAnchorSlice(anchorSliceIndex);
-            offset = anchorSliceIndex - TuningParameters.Offset.Value;
+            inspectionSliceIndex = anchorSliceIndex - TuningParameters.Offset.Value;
 
-            var f = ExchangeData.Volume.GetSlices(new Rect3D(0, 0, offset, ExchangeData.Volume.XSize, ExchangeData.Volume.YSize, 1),
+            var f = ExchangeData.Volume.GetSlices(new Rect3D(0, 0, inspectionSliceIndex, ExchangeData.Volume.XSize, ExchangeData.Volume.YSize, 1),
                  Quaternion.Identity, CancellationToken.None).FirstOrDefault();
 
-            SlicerDataUtils.AddVOI(ExchangeData, offset);
+            SlicerDataUtils.AddVOI(ExchangeData, inspectionSliceIndex);
             ExchangeData.OnSliceReady(f);
         }
 
@@ -171,10 +171,10 @@ namespace Cytatec.ZLocator
 
         public IRenderingItem[] GetSummaryTuningOverlays()
         {
-            Rectangle m_searchRetc = TuningParameters.SearchWindow.Value;
+            Rectangle searchRect = TuningParameters.SearchWindow.Value;
             return new IRenderingItem[]
             {
-                    new RectangleMarker(m_searchRetc,Color.Red),
+                    new RectangleMarker(searchRect, Color.Red),
             };
         }
     }
