@@ -80,9 +80,9 @@ namespace Cytatec.ZLocator
         {
             int anchorSliceIndex = startSliceIndex;
 
-            var slicesPerPosition = TuningParameters.ToleranceNumSlicesFindAnchor.Value;
-            int forward = anchorSliceIndex - slicesPerPosition;
-            int backward = anchorSliceIndex + slicesPerPosition;
+            var toleranceNumSlices = TuningParameters.ToleranceNumSlicesFindAnchor.Value;
+            int firstSliceIndex = anchorSliceIndex - toleranceNumSlices;
+            int lastSliceIndex = anchorSliceIndex + toleranceNumSlices;
 
             HObject centerSlice = null;
             HObject searchWindow = null;
@@ -95,7 +95,7 @@ namespace Cytatec.ZLocator
                 HOperatorSet.GenRectangle1(out searchWindow,
                     TuningParameters.SearchWindow.Value.Top, TuningParameters.SearchWindow.Value.Left,
                     TuningParameters.SearchWindow.Value.Bottom, TuningParameters.SearchWindow.Value.Right);
-                for (int i = forward; i <= backward; ++i)
+                for (int i = firstSliceIndex; i <= lastSliceIndex; ++i)
                 {
                     ExchangeData.CancellationToken.ThrowIfCancellationRequested();
 
@@ -142,7 +142,7 @@ namespace Cytatec.ZLocator
                 HOperatorSet.Funct1dToPairs(F, out X, out Y);
                 HOperatorSet.TupleSortIndex(Y, out T);
                 HOperatorSet.TupleLength(T, out N);
-                anchorSliceIndex = forward + T[N - 1];
+                anchorSliceIndex = firstSliceIndex + T[N - 1];
             }
             catch (HalconException e)
             {
