@@ -16,14 +16,14 @@ namespace Cytatec.Example
     {
         public static int Main(string[] args)
         {
-            var number = args.Skip(3).Select(int.Parse).ToArray();
+            var numbers = args.Skip(3).Select(int.Parse).ToArray();
             var data = new SlicerData { Volume = new Volume(Directory.GetFiles(args[0]).OrderBy(f => f).Select(f => new Bitmap(f)).ToArray(), new Vector3D(0, 0, double.Parse(args[1]))) };
             data.Reference.Distance = double.Parse(args[2]);
             dynamic algorithm = Activator.CreateInstance(Assembly.Load("ZLocator").GetTypes().First(t => t.GetCustomAttribute<AlgorithmDescriptionAttribute>()?.Name == "ZLocSharpness"));
             algorithm.ExchangeData = data;
-            algorithm.TuningParameters.ToleranceNumSlicesFindAnchor.Value = number[0];
-            algorithm.TuningParameters.Offset.Value = number[1];
-            algorithm.TuningParameters.SearchWindow.Value = new Rectangle(number[2], number[3], number[4], number[5]);
+            algorithm.TuningParameters.ToleranceNumSlicesFindAnchor.Value = numbers[0];
+            algorithm.TuningParameters.Offset.Value = numbers[1];
+            algorithm.TuningParameters.SearchWindow.Value = new Rectangle(numbers[2], numbers[3], numbers[4], numbers[5]);
             try
             {
                 algorithm.Execute();
